@@ -128,8 +128,8 @@ namespace KNmMaperBD.Tests
             int count;
             using (StandIn server = new StandIn())
             {
-                KNmMaper maper = LoggedIn(server.Port);
-                KNmMaper faulted = LoggedIn(server.Port);
+                KNmMaper maper = KNmMaperTests.LoggedIn(server.Port);
+                KNmMaper faulted = KNmMaperTests.LoggedIn(server.Port);
                 server.Stop();
 
                 COMException ex = Assert.Throws<COMException>(() => faulted.Generic(DBNull.Value, out dataOut));
@@ -141,18 +141,13 @@ namespace KNmMaperBD.Tests
                 faulted.Dispose();
 
                 server.Start();
-                using (KNmMaper other = LoggedIn(server.Port))
+                using (KNmMaper other = KNmMaperTests.LoggedIn(server.Port))
                 {
                     other.AS_ApplyUpdates("Nomina", "1;Ana", -1, out count, ref ownerData);
                 }
                 Assert.Equal(new object[] { "1;Ana" }, (object[])maper.AS_GetRecords("Nomina", -1, out count, 0, "", ref parameters, ref ownerData));
                 maper.Dispose();
             }
-        }
-
-        private static KNmMaper LoggedIn(string port)
-        {
-            return KNmMaperTests.LoggedIn(port);
         }
     }
 }
