@@ -21,8 +21,10 @@ namespace KNmMaperBD
         private ServiceReference.IKNmMaperWCF com;
 
         /// <summary>
-        /// A CommunicationException or TimeoutException triggers one reconnect, re-login and retry.
-        /// A failure on the retry is not caught here and leaves the method as the raw exception.
+        /// A CommunicationException triggers one reconnect, re-login and retry. A failure on the retry
+        /// is not caught here and leaves the method as the raw exception. A TimeoutException only
+        /// reconnects and re-logs in: the server may have applied the delta already, so it is not
+        /// sent again and the caller gets a COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -44,11 +46,10 @@ namespace KNmMaperBD
                 obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return obj == null ? DBNull.Value : obj;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return obj == null ? DBNull.Value : obj;
+                throw new COMException(ex.GetType().FullName + ex.Message);
             }
             catch (Exception ex)
             {
@@ -512,14 +513,11 @@ namespace KNmMaperBD
                 pDataOUT = objDataOUT;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may have run the command already, so it is not sent again.
                 InicializaServer();
-                object[] objDataIN = (object[])pDataIN;
-                object[] objDataOUT;
-                int result = this.com.EjecutarSQL(objDataIN, out objDataOUT, out pStError);
-                pDataOUT = objDataOUT;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }
             catch (Exception ex)
             {            
@@ -548,16 +546,19 @@ namespace KNmMaperBD
         private string g_Txterror;
         private string g_valueA;
         private string g_valueB;
+        private ServiceWrapper<ServiceReference.IKNmMaperWCF> factory;
 
         /// <summary>
         /// The arguments are stored before the channel is created so InicializaServer can rebuild
-        /// the channel later with the same values.
+        /// the channel later with the same values. The channel and factory built before are released
+        /// first, as Dispose does.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            var factory = new ServiceWrapper<ServiceReference.IKNmMaperWCF>(valueA, valueB);
+            this.Dispose();
+            this.factory = new ServiceWrapper<ServiceReference.IKNmMaperWCF>(valueA, valueB);
 
             this.com = factory.Channel;
         }
@@ -568,7 +569,8 @@ namespace KNmMaperBD
 
         /// <summary>
         /// A faulted channel must be aborted, because Close on a faulted channel throws. A channel
-        /// in any other state is closed normally.
+        /// in any other state is closed normally, and aborted when Close fails. The factory is
+        /// aborted last, which drops the connection it kept for reuse.
         /// </summary>
         public void Dispose()
         {
@@ -580,8 +582,20 @@ namespace KNmMaperBD
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();//Paquete cerrado sobre seguro
+                    try
+                    {
+                        ((IClientChannel)com).Close();//Paquete cerrado sobre seguro
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
                 }
+                this.factory.Factory.Abort();
             }
         }
     }

@@ -10,11 +10,16 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
+        /// <summary>
+        /// The factory that created Channel; it keeps the connection for reuse until it is aborted.
+        /// </summary>
+        public ChannelFactory<T> Factory { get; private set; }
+
         public ServiceWrapper(string valueA, string valueB)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            this.Factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
-            this.Channel = factory.CreateChannel();
+            this.Channel = this.Factory.CreateChannel();
         }
     }
 }
