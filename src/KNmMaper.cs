@@ -326,9 +326,9 @@ namespace KNmMaperBD
             }
             try
             {
-                object[] res1;
-                         int result =  this.com.Generic(objDataIN, out res1);
-                pDataOUT = res1;
+                object[] objDataOUT;
+                int result = this.com.Generic(objDataIN, out objDataOUT);
+                pDataOUT = objDataOUT;
 
                 return result;
             }
