@@ -75,7 +75,7 @@ namespace KNmMaperBD
             object[] objParams;
             // The service contract takes object[], so any non-array Params value, for example a
             // single string, is wrapped as a one-element array.
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 objParams = (object[])Params;
             }
@@ -437,8 +437,7 @@ namespace KNmMaperBD
             try
             {
                 object[] objDataIN = (object[])pDataIN;
-                int result = this.com.GenerarRMT(objDataIN);
-                return result;
+                return this.com.GenerarRMT(objDataIN);
             }
             catch (FaultException ex)
             {
