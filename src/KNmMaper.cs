@@ -532,7 +532,7 @@ namespace KNmMaperBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -543,9 +543,9 @@ namespace KNmMaperBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
-        private ServiceWrapper<ServiceReference.IKNmMaperWCF> factory;
+        private string g_host;
+        private string g_port;
+        private ServiceWrapper<ServiceReference.IKNmMaperWCF> serviceWrapper;
 
         /// <summary>
         /// The arguments are stored before the channel is created so InicializaServer can rebuild
@@ -554,12 +554,12 @@ namespace KNmMaperBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             this.Dispose();
-            this.factory = new ServiceWrapper<ServiceReference.IKNmMaperWCF>(valueA, valueB);
+            this.serviceWrapper = new ServiceWrapper<ServiceReference.IKNmMaperWCF>(valueA, valueB);
 
-            this.com = factory.Channel;
+            this.com = serviceWrapper.Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
@@ -594,7 +594,7 @@ namespace KNmMaperBD
                         ((IClientChannel)com).Abort();
                     }
                 }
-                this.factory.Factory.Abort();
+                this.serviceWrapper.Factory.Abort();
             }
         }
     }

@@ -4,7 +4,7 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Creates the channel of contract T to the application server at
-    /// net.tcp://{valueA}:{valueB}/{name of T}, valueA being the host and valueB the port.
+    /// net.tcp://{host}:{port}/{name of T}.
     /// </summary>
     public class ServiceWrapper<T>
     {
@@ -15,10 +15,10 @@ namespace KactusDiscovery
         /// </summary>
         public ChannelFactory<T> Factory { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             this.Factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
             this.Channel = this.Factory.CreateChannel();
         }
     }
